@@ -334,9 +334,12 @@ namespace Code_check_SSL
                 || (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps))
                 return;
 
+            // Mono on Linux does not pass a URL on to xdg-open itself, so it is named there.
+            bool unix = Environment.OSVersion.Platform == PlatformID.Unix;
             Process.Start(new ProcessStartInfo
             {
-                FileName = e.LinkText,
+                FileName = unix ? "xdg-open" : e.LinkText,
+                Arguments = unix ? e.LinkText : "",
                 UseShellExecute = true
             });
         }
