@@ -94,7 +94,5 @@ for port in 127.0.0.1/43 127.0.0.1/53 127.0.0.2/443 127.0.0.3/443 127.0.0.4/443;
 done
 kill -0 "${pids[@]}" || { echo "offline.sh: a stand-in did not start" >&2; exit 1; }
 
-set +e
+# Under set -e a failing COMMAND ends the script with its status; the trap stops the stand-ins.
 "$@"
-status=$?
-exit $status
