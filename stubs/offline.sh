@@ -4,12 +4,13 @@
 # them after; exits with COMMAND's status. In a private mount namespace, a hosts file and a
 # resolv.conf of the run are laid over /etc/hosts and /etc/resolv.conf:
 #   shop.example.test 127.0.0.2  valid 90 days, three DNS alternative names, CAA records
+#   www.shop.example.test 127.0.0.2  the same site, with no CAA records of its own
 #   soon.example.test 127.0.0.3  valid 10 days
 #   old.example.test  127.0.0.4  expired
 #   down.example.test 127.0.0.5  nothing listens
 #   whois.cymru.com   127.0.0.1  the whois stand-in (WhoisServer.cs, whois-prefixes.txt), port 43
-# dnsmasq on 127.0.0.1 answers from that hosts file and serves the CAA records; every other name
-# goes on to the machine's own resolver. openssl s_server serves each site with a certificate made
+# dnsmasq on 127.0.0.1 answers names under .test itself, from that hosts file and the CAA records;
+# every other name goes on to the machine's own resolver. openssl s_server serves each site with a certificate made
 # for this run by a test intermediate CA under a test root, which Mono trusts for this run only.
 # Needs root, mono-devel, dnsmasq-base and openssl.
 set -euo pipefail
@@ -61,6 +62,7 @@ certmgr -add -c CA "$run/intermediate.crt" >/dev/null
 cat /etc/hosts - > "$run/hosts" <<'HOSTS'
 127.0.0.1 whois.cymru.com
 127.0.0.2 shop.example.test
+127.0.0.2 www.shop.example.test
 127.0.0.3 soon.example.test
 127.0.0.4 old.example.test
 127.0.0.5 down.example.test
@@ -75,7 +77,7 @@ caa() {
     printf '%s%s' "$2" "$3" | od -An -tx1 | tr -d ' \n'
 }
 dnsmasq --keep-in-foreground --user=root --no-resolv --no-hosts --addn-hosts="$run/hosts" \
-    --server="$upstream" --listen-address=127.0.0.1 --bind-interfaces --port=53 \
+    --server="$upstream" --local=/test/ --listen-address=127.0.0.1 --bind-interfaces --port=53 \
     --dns-rr=shop.example.test,257,"$(caa 0 issue ca.example.test)" \
     --dns-rr=shop.example.test,257,"$(caa 0 issuewild ';')" \
     --dns-rr=shop.example.test,257,"$(caa 128 iodef mailto:security@shop.example.test)" &

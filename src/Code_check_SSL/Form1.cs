@@ -5,6 +5,7 @@ using System.Security.Cryptography.X509Certificates;
 using DnsClient;
 using System.Net;
 using DnsClient.Protocol;
+using System.Formats.Asn1;
 using System.Diagnostics;
 
 namespace Code_check_SSL
@@ -111,6 +112,9 @@ namespace Code_check_SSL
                 {
                     throw new TimeoutException("Vypršel čas připojení k serveru.");
                 }
+                // A failed connect throws its own error here, such as an unknown host or a refused
+                // connection.
+                await connectTask;
 
                 using (SslStream sslStream = new SslStream(
                     client.GetStream(),
@@ -203,19 +207,22 @@ namespace Code_check_SSL
             List<string> sanList = new List<string>();
             foreach (X509Extension extension in cert.Extensions)
             {
-                // This matches on display text, so only an extension with exactly this friendly
-                // name is read; non-DNS entries such as IP addresses are dropped below.
-                if (extension.Oid.FriendlyName == "Subject Alternative Name")
+                // The extension is found by its OID and read from its DER data, since Windows
+                // gives its name and text in the display language; non-DNS entries such as IP
+                // addresses are skipped below.
+                if (extension.Oid.Value == "2.5.29.17")
                 {
-                    var formatted = extension.Format(true);
-                    // Splitting on both ", " and line breaks accepts entries whether they are
-                    // formatted on one line or on several.
-                    var names = formatted.Split(new[] { ", ", "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
-                    foreach (var name in names)
+                    var names = new AsnReader(extension.RawData, AsnEncodingRules.DER).ReadSequence();
+                    var dnsName = new Asn1Tag(TagClass.ContextSpecific, 2);
+                    while (names.HasData)
                     {
-                        if (name.StartsWith("DNS Name=", StringComparison.OrdinalIgnoreCase))
+                        if (names.PeekTag().HasSameClassAndValue(dnsName))
                         {
-                            sanList.Add(name.Substring("DNS Name=".Length));
+                            sanList.Add(names.ReadCharacterString(UniversalTagNumber.IA5String, dnsName));
+                        }
+                        else
+                        {
+                            names.ReadEncodedValue();
                         }
                     }
                 }
@@ -356,18 +363,25 @@ namespace Code_check_SSL
             try
             {
                 var lookup = new LookupClient();
-                var caaResponse = await lookup.QueryAsync(domain, QueryType.CAA);
-
-                var caaRecords = caaResponse.Answers.CaaRecords();
-
-                foreach (var record in caaRecords)
+                // The records of the nearest name, going up from the domain towards the root, apply
+                // to it (RFC 8659).
+                var labels = domain.Split('.');
+                for (int i = 0; i < labels.Length && result.Count == 0; i++)
                 {
-                    result.Add($"{record.Flags} {record.Tag} \"{record.Value}\"");
+                    var caaResponse = await lookup.QueryAsync(string.Join(".", labels, i, labels.Length - i), QueryType.CAA);
+
+                    var caaRecords = caaResponse.Answers.CaaRecords();
+
+                    foreach (var record in caaRecords)
+                    {
+                        result.Add($"{record.Flags} {record.Tag} \"{record.Value}\"");
+                    }
                 }
             }
             catch
             {
-                // tichá chyba → prázdný výstup
+                // Chyba dotazu → null, aby se nezaměnila za doménu bez CAA záznamů
+                return null;
             }
 
             return result;
@@ -378,8 +392,12 @@ namespace Code_check_SSL
 
             var caaRecords = await GetCaaRecordsAsync(domain);
 
-            // This is also reached when the lookup failed, because GetCaaRecordsAsync turns any
-            // error into an empty list.
+            if (caaRecords == null)
+            {
+                AppendTextRich(" - not available (lookup failed)\n", Color.Red);
+                return;
+            }
+
             if (caaRecords.Count == 0)
             {
                 AppendTextRich(" - none (any CA allowed)\n", Color.Gray);

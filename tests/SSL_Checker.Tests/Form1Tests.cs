@@ -238,7 +238,7 @@ namespace SSL_Checker.Tests
         }
 
         [Fact]
-        public void CheckMarksShortAndExpiredValidityAndMissingCaa()
+        public void CheckMarksShortAndExpiredValidityAndTakesCaaFromTheNearestName()
         {
             WithForm(form =>
             {
@@ -246,6 +246,8 @@ namespace SSL_Checker.Tests
                 Assert.Contains("\nStatus: WARNING\n", soon);
                 Assert.Contains("\nCAA records:\n - none (any CA allowed)\n", soon);
                 Assert.Contains("\nStatus: EXPIRED\n", Check(form, "old.example.test"));
+                // www.shop.example.test has no CAA records of its own: shop.example.test's apply.
+                Assert.Contains(" - 0 issue \"ca.example.test\"\n", Check(form, "www.shop.example.test"));
             });
         }
 
@@ -254,7 +256,7 @@ namespace SSL_Checker.Tests
         {
             WithForm(form =>
             {
-                Assert.StartsWith("Domain: down.example.test\n\nChyba: ", Check(form, "down.example.test"));
+                Assert.Equal("Domain: down.example.test\n\nChyba: Connection refused", Check(form, "down.example.test"));
             });
         }
     }
