@@ -199,7 +199,7 @@ namespace Code_check_SSL
             }
         }
         /// <summary>
-        /// Returns the DNS names from the SAN extension in the order they are formatted; the list
+        /// Returns the DNS names from the SAN extension in the order they stand there; the list
         /// is empty when there are none.
         /// </summary>
         private List<string> GetSubjectAlternativeNames(X509Certificate2 cert)
