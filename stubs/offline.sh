@@ -10,8 +10,9 @@
 #   down.example.test 127.0.0.5  nothing listens
 #   whois.cymru.com   127.0.0.1  the whois stand-in (WhoisServer.cs, whois-prefixes.txt), port 43
 # dnsmasq on 127.0.0.1 answers names under .test itself, from that hosts file and the CAA records;
-# every other name goes on to the machine's own resolver. openssl s_server serves each site with a certificate made
-# for this run by a test intermediate CA under a test root, which Mono trusts for this run only.
+# every other name goes on to the machine's own resolver. openssl s_server serves each site with a
+# certificate made for this run by a test intermediate CA under a test root, which Mono trusts for
+# this run only.
 # Needs root, mono-devel, dnsmasq-base and openssl.
 set -euo pipefail
 stubs=$(cd "$(dirname "$0")" && pwd)
