@@ -127,7 +127,7 @@ namespace Code_check_SSL
             MaximizeBox = false;
             Name = "Form1";
             Text = "SSL Certificate Checker | DorteLor.com";
-            Load += home_Load;
+            Load += Form1_Load;
             ResumeLayout(false);
             PerformLayout();
         }

@@ -21,7 +21,7 @@ namespace Code_check_SSL
         }
 
         // Pouze výchozí odkaz pro načítání formuláře
-        private void home_Load(object sender, EventArgs e)
+        private void Form1_Load(object sender, EventArgs e)
         {
         }
         private void btnExit_Click(object sender, EventArgs e)
